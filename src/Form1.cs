@@ -616,8 +616,7 @@ namespace SupportLogTool
 
 
                 string supporttoolProcessname = supporttoolname;
-                supporttoolProcessname = supporttoolProcessname.Replace(current,"");
-                supporttoolProcessname = supporttoolProcessname.Replace(".exe", "");
+                supporttoolProcessname = Path.GetFileNameWithoutExtension(supporttoolProcessname);
 
                 Process[] supportToolRunning = Process.GetProcessesByName(supporttoolProcessname);
                 while(supportToolRunning.Length == 0)
@@ -1407,8 +1406,7 @@ namespace SupportLogTool
                 }
 
             }
-            FTSupportToolfile = FTSupportToolfile.Replace(".exe", "");
-            FTSupportToolfile = FTSupportToolfile.Replace(current+"\\bin\\", "");
+            FTSupportToolfile = Path.GetFileNameWithoutExtension(FTSupportToolfile);
 
             Process[] supportToolRunning2 = Process.GetProcessesByName(FTSupportToolfile);
 
