@@ -57,20 +57,13 @@ namespace SupportLogTool.Tests
             }
             Registry.SetValue(key, "TraceOn", 1);
 
-            try
+            using (Form1 form = OpenForm())
             {
-                using (Form1 form = OpenForm())
-                {
-                    CheckBox trace = Find<CheckBox>(form, "traceCheckBox");
-                    Assert.True(trace.Checked);
-                    Assert.True(trace.Enabled);
-                    trace.Checked = false;
-                    Assert.Equal(0, Registry.GetValue(key, "TraceOn", null));
-                }
-            }
-            finally
-            {
-                ResetInstallKeys();
+                CheckBox trace = Find<CheckBox>(form, "traceCheckBox");
+                Assert.True(trace.Checked);
+                Assert.True(trace.Enabled);
+                trace.Checked = false;
+                Assert.Equal(0, Registry.GetValue(key, "TraceOn", null));
             }
         }
     }
