@@ -612,14 +612,14 @@ namespace SupportLogTool
                 //for elevation 
                 info.Verb = "runas";
 
-                Process.Start(info);
+                Process supportTool = Process.Start(info);
 
 
                 string supporttoolProcessname = supporttoolname;
                 supporttoolProcessname = Path.GetFileNameWithoutExtension(supporttoolProcessname);
 
                 Process[] supportToolRunning = Process.GetProcessesByName(supporttoolProcessname);
-                while(supportToolRunning.Length == 0)
+                while(supportToolRunning.Length == 0 && !supportTool.HasExited)
                 {
                     Thread.Sleep(200);
                     supportToolRunning = null;

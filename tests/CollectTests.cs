@@ -61,11 +61,13 @@ namespace SupportLogTool.Tests
             }
         }
 
-        // no tab options, controller logs without a password, no minidumps, no middleware installed
+        // no tab options, controller logs without a password, no minidumps, no middleware installed,
+        // a support tool that ends before the program first looks for it
         [Fact]
         public void CollectLogsWithoutOptionsOrMiddleware()
         {
             ResetInstallKeys();
+            Environment.SetEnvironmentVariable("FTSUPPORTTOOL_SECONDS", "0");
             string installPath = Convert.ToString(Registry.GetValue(MiddlewareKey, "Install Path", null));
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WOW6432Node\Zalmelin\Middleware Framework");
             try
@@ -85,6 +87,7 @@ namespace SupportLogTool.Tests
             }
             finally
             {
+                Environment.SetEnvironmentVariable("FTSUPPORTTOOL_SECONDS", null);
                 Registry.SetValue(MiddlewareKey, "Install Path", installPath);
             }
         }
@@ -98,7 +101,12 @@ namespace SupportLogTool.Tests
             }
             Button collect = Find<Button>(form, "Collectbutton");
             ListBox list = Find<ListBox>(form, "listBox1");
-            collect.PerformClick();
+            // the click waits for the support tool on the window's thread: a wait that never ends stops the run
+            using (new System.Threading.Timer(_ => { Console.Error.WriteLine("Collect Logs did not return from the click"); Environment.Exit(1); },
+                null, 30000, System.Threading.Timeout.Infinite))
+            {
+                collect.PerformClick();
+            }
             WaitFor(() => list.Items.Contains("Log collection complete"), 60, "Log collection complete");
             Assert.True(collect.Enabled);
             return Assert.Single(Directory.GetDirectories(".", "CCFT Log *"));
