@@ -14,6 +14,7 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using System.Security.Principal;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 
 namespace SupportLogTool
 {
@@ -598,7 +599,8 @@ namespace SupportLogTool
                 {
                     if (controllerPasswordBox.TextLength > 0)
                     {
-                        arguments += " /controllerlog:" + controllerPasswordBox.Text;
+                        // quoted, so a password with spaces or quotes reaches the tool as one argument
+                        arguments += " \"/controllerlog:" + Regex.Replace(Regex.Replace(controllerPasswordBox.Text, @"(\\*)""", @"$1$1\"""), @"(\\+)$", @"$1$1") + "\"";
                     }
                     else
                     {
@@ -716,10 +718,9 @@ namespace SupportLogTool
                         byte[] buffer = Encoding.ASCII.GetBytes(data);
                         int timeout = 100;
 
-                        PingReply reply = pingSender.Send(controllerIP, timeout, buffer, options);
                         for(int i=0;i<4;i++)
                         {
-
+                            PingReply reply = pingSender.Send(controllerIP, timeout, buffer, options);
 
                             if (reply.Status == IPStatus.Success)
                             {
@@ -801,6 +802,7 @@ namespace SupportLogTool
                          
                         sw.Write("\r\n"+Convert.ToString(DateTime.Now) + " Port open to controller"+ "\r\n");
                             listBox1.Items.Add("\r\nPort " + Convert.ToString(port) + " open to controller" + "\r\n");
+                            client.Close();
 
                     }
 
@@ -1071,12 +1073,13 @@ namespace SupportLogTool
             srv.Close();
 
 
+            SqlConnection conn = null;
             try
             {
 
                 string SQLInst;
                 SQLInst = Convert.ToString(Registry.GetValue(ccInstallRegKey, "DatabaseServerMachine", null));
-                SqlConnection conn = new SqlConnection(@"Data Source="+SQLInst+ ";Integrated Security=SSPI;");
+                conn = new SqlConnection(@"Data Source="+SQLInst+ ";Integrated Security=SSPI;");
 
 
 
@@ -1138,6 +1141,13 @@ namespace SupportLogTool
                
 
 
+            }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
             }
     
 
@@ -1466,8 +1476,8 @@ namespace SupportLogTool
             {
                 listBox1.Items.Add("Log collection complete");
                 listBox1.Items.Add("Please zip and send the log folders ");
-                this.Collectbutton.Enabled = true;
             }
+            this.Collectbutton.Enabled = true;
 
 
         }
