@@ -34,9 +34,6 @@ namespace SupportLogTool
             backgroundWorker1.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
 
             String debugString = null;
-            string immutablePath = null;
-            string tempPath = null;
-            string fullccInstallRegKey = null;
             string[] arrayTmp;
     
             string[] arrayTmp2;
@@ -57,10 +54,7 @@ namespace SupportLogTool
                     {
                         if (arrayTmp[i] == "DatabaseServerMachine")
                         {
-                            immutablePath = Convert.ToString(regKeyTmp);
-                            fullccInstallRegKey = Convert.ToString(regKeyTmp.GetValue(arrayTmp[i], false));
-
-                            ccInstallRegKey = immutablePath;
+                            ccInstallRegKey = Convert.ToString(regKeyTmp);
 
 
                         }
@@ -78,10 +72,7 @@ namespace SupportLogTool
                         if(arrayTmp2[i]== "DatabaseServerMachine")
                         {
 
-                            immutablePath = Convert.ToString(regKeyTmp2);
-                            fullccInstallRegKey = Convert.ToString(regKeyTmp2.GetValue(arrayTmp2[i]));
-
-                            ccInstallRegKey = immutablePath;
+                            ccInstallRegKey = Convert.ToString(regKeyTmp2);
 
                         }
                         
@@ -101,8 +92,7 @@ namespace SupportLogTool
                         {
                             if (arrayTmp3[i] == "ServerMachine")
                             {
-                                tempPath = Convert.ToString(regKeyTmp);
-                                ccInstallRegKey = tempPath;
+                                ccInstallRegKey = Convert.ToString(regKeyTmp);
                                  
 
                             }
@@ -117,10 +107,7 @@ namespace SupportLogTool
 
                     if (regKeyTmp3 != null)
                     {
-                        string[] arrayTmp4 = regKeyTmp3.GetSubKeyNames();
-
-                        tempPath = Convert.ToString(regKeyTmp3);
-                        ccInstallRegKey = tempPath;
+                        ccInstallRegKey = Convert.ToString(regKeyTmp3);
                     }
                 }
                 // if the reg keys could not be found the show the error
@@ -617,8 +604,7 @@ namespace SupportLogTool
                 Process supportTool = Process.Start(info);
 
 
-                string supporttoolProcessname = supporttoolname;
-                supporttoolProcessname = Path.GetFileNameWithoutExtension(supporttoolProcessname);
+                string supporttoolProcessname = Path.GetFileNameWithoutExtension(supporttoolname);
 
                 Process[] supportToolRunning = Process.GetProcessesByName(supporttoolProcessname);
                 while(supportToolRunning.Length == 0 && !supportTool.HasExited)
@@ -831,7 +817,7 @@ namespace SupportLogTool
                         WebClient client = new WebClient();
                         client.Credentials = new NetworkCredential("diagnostic", password);
                         String uri = "http://" + controllerIP + "/debug.";
-                        String x = client.DownloadString(uri);
+                        client.DownloadString(uri);
 
                         for (int i = 0; i < names.Length; i++)
                         {
@@ -1012,9 +998,6 @@ namespace SupportLogTool
 
 
 
-            string winUserID = WindowsIdentity.GetCurrent().Name;
-             
-
             string winUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
  
@@ -1111,8 +1094,7 @@ namespace SupportLogTool
 
                             if (i == 0)
                             {
-                                String lol = Convert.ToString(reader.GetDateTime(i));
-                                File.AppendAllText(SQLerrorlogLocation, lol);
+                                File.AppendAllText(SQLerrorlogLocation, Convert.ToString(reader.GetDateTime(i)));
                             }
                             else
                             {
