@@ -137,14 +137,14 @@ namespace SupportLogTool
 
                     // Check to see if the user in the principal is in the 
                     // Administrator role on the local computer. 
-                    bool pri = principal.IsInRole(WindowsBuiltInRole.Administrator);
-                    if(!pri)
+                    bool isAdministrator = principal.IsInRole(WindowsBuiltInRole.Administrator);
+                    if(!isAdministrator)
                     {
                         MessageBox.Show("Please run the utility as an administrator as this is required to collect all the relevant information and enable trace logging.");
                         traceCheckBox.Enabled = false;
 
                     }
-                    debugString = debugString + "Run as admin = " + Convert.ToString(pri) + "\r\n";
+                    debugString = debugString + "Run as admin = " + Convert.ToString(isAdministrator) + "\r\n";
                 }
 
 
@@ -158,8 +158,8 @@ namespace SupportLogTool
 
 
 
-            int X;
-            X = 2;
+            int traceOn;
+            traceOn = 2;
 
 
             try
@@ -168,9 +168,9 @@ namespace SupportLogTool
                 {
                    
 
-                    X = Convert.ToInt16(Registry.GetValue(ccInstallRegKey, "TraceOn", 2));
+                    traceOn = Convert.ToInt16(Registry.GetValue(ccInstallRegKey, "TraceOn", 2));
 
-                    switch (X)
+                    switch (traceOn)
                     {
                         case 0:
 
@@ -744,9 +744,9 @@ namespace SupportLogTool
                     }
                     double pingRate = ((double)pingSucess / (double)((pingSucess + pingFail)))*100;
 
-                    int z = Convert.ToInt32(Math.Round(pingRate, 0));
+                    int pingRatePercent = Convert.ToInt32(Math.Round(pingRate, 0));
                    
-                    listBox1.Items.Add(Convert.ToString(z)+"% ping success rate");
+                    listBox1.Items.Add(Convert.ToString(pingRatePercent)+"% ping success rate");
 
                     
 
@@ -766,21 +766,21 @@ namespace SupportLogTool
                     try
                     {
                         sw.Write(Convert.ToString(DateTime.Now) + " Checking port connection");
-                        object tmpController = Registry.GetValue(ccInstallRegKey, "ListenPort", null);
+                        object listenPort = Registry.GetValue(ccInstallRegKey, "ListenPort", null);
 
-                        if (tmpController == null)
+                        if (listenPort == null)
                         {
-                            tmpController = Registry.GetValue(ccInstallRegKey, "ListenPort", null);
+                            listenPort = Registry.GetValue(ccInstallRegKey, "ListenPort", null);
                         }
 
-                        if (tmpController == null)
+                        if (listenPort == null)
                         {
                             sw.Write("\r\n    ListenPort registry entry not configured, using default port 1072");
-                            tmpController = 1072;
+                            listenPort = 1072;
                         }
                        
 
-                            port = Convert.ToInt32(tmpController);
+                            port = Convert.ToInt32(listenPort);
 
                     try
                     {
@@ -806,7 +806,7 @@ namespace SupportLogTool
                     }
 
 
-                    bool flag = false;
+                    bool pagesDownloaded = false;
 
                      
 
@@ -848,7 +848,7 @@ namespace SupportLogTool
  
                         listBox1.Items.Add("\r\nWeb pages dowloaded");
                         sw.Write("\r\n" + Convert.ToString(DateTime.Now) + " Web pages dowloaded using site password");
-                        flag = true;
+                        pagesDownloaded = true;
 
                     }
                     catch (System.Exception q)
@@ -860,11 +860,11 @@ namespace SupportLogTool
 
                         listBox1.Items.Add("\r\nFailed getting web pages with site password\r\n  -Check web browsing enabled and password correct");
 
-                        flag = false;
+                        pagesDownloaded = false;
 
                     }
 
-                    if (!flag)
+                    if (!pagesDownloaded)
 
                     {
                         try
@@ -894,7 +894,7 @@ namespace SupportLogTool
 
                             listBox1.Items.Add("\r\nWeb pages dowloaded using default password");
                             sw.Write("\r\n" + Convert.ToString(DateTime.Now) + " Web pages dowloaded using default password");
-                            flag = true;
+                            pagesDownloaded = true;
 
 
 
@@ -909,7 +909,7 @@ namespace SupportLogTool
                             listBox1.Items.Add("\r\nFailed getting web pages with default password");
 
                             MessageBox.Show("Unable to retrive controller logs: \r\n Make sure dip switch 1 is on or Enable WWW Connections is overriden on in the Controller Status and Overrides tab");
-                            flag = false;
+                            pagesDownloaded = false;
 
                         }
                     }
@@ -1008,7 +1008,7 @@ namespace SupportLogTool
             string registry_key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 
             // Create Installed Programs Log file
-            StreamWriter srv = new StreamWriter(userfolder + "\\InstalledPrograms.txt");
+            StreamWriter installedProgramsWriter = new StreamWriter(userfolder + "\\InstalledPrograms.txt");
 
 
             string buffer = "";
@@ -1034,26 +1034,26 @@ namespace SupportLogTool
                 }
             }
 
-            srv.Write(buffer);
+            installedProgramsWriter.Write(buffer);
 
 
             string folderB = "c:\\program files\\bosch\\vms\\bin\\";
-            srv.Write("\r\nFileVersions in " + folderB + ":\r\n");
+            installedProgramsWriter.Write("\r\nFileVersions in " + folderB + ":\r\n");
 
             try
             {
 
                 foreach (string item in Directory.GetFiles(folderB, "*", SearchOption.AllDirectories))
-                    srv.Write(FileVersionInfo.GetVersionInfo(item) + "\r\n");
+                    installedProgramsWriter.Write(FileVersionInfo.GetVersionInfo(item) + "\r\n");
                  
 
             }
             catch
             {
-                srv.Write(folderB+" not found");
+                installedProgramsWriter.Write(folderB+" not found");
             }
 
-            srv.Close();
+            installedProgramsWriter.Close();
 
 
             SqlConnection conn = null;
