@@ -645,7 +645,7 @@ namespace SupportLogTool
 
                 if((controllerLogComplete)&&(areEqual))
                 {
-                    DialogResult result = MessageBox.Show("The controller logs have already collected for " + Convert.ToString(controllerIP) + "\r\n Do you want to run again?", "", MessageBoxButtons.YesNo);
+                    DialogResult result = MessageBox.Show("The controller logs have already collected for " + controllerIP + "\r\n Do you want to run again?", "", MessageBoxButtons.YesNo);
 
                     
                     if(result == DialogResult.No)
@@ -742,7 +742,7 @@ namespace SupportLogTool
 
 
                     }
-                    double pingRate = ((double)pingSucess / (double)((pingSucess + pingFail)))*100;
+                    double pingRate = ((double)pingSucess / (pingSucess + pingFail))*100;
 
                     int pingRatePercent = Convert.ToInt32(Math.Round(pingRate, 0));
                    
@@ -1195,7 +1195,7 @@ namespace SupportLogTool
             // Get the minidump files
             if (checkBox1.Checked)
             {
-                File.AppendAllText(errorlog, Convert.ToString(DateTime.Now.ToString() + " Copying dumps to log collection folder"));
+                File.AppendAllText(errorlog, Convert.ToString(DateTime.Now) + " Copying dumps to log collection folder");
                 string logMDLocation = logLocationTmp + "MiniDump\\";
                 Directory.CreateDirectory(logMDLocation);
                 string logMDLocationTmp = logLocation + "MiniDump\\";
@@ -1227,7 +1227,7 @@ namespace SupportLogTool
                             foreach (string newPath in Directory.GetFiles(logMDLocationTmp, "*.*", SearchOption.AllDirectories))
                                 File.Copy(newPath, newPath.Replace(logMDLocationTmp, logMDLocation), false);
 
-                            File.AppendAllText(errorlog, Convert.ToString(DateTime.Now.ToString() + " Finished copying dumps to log collection folder"));
+                            File.AppendAllText(errorlog, Convert.ToString(DateTime.Now) + " Finished copying dumps to log collection folder");
                         }
                     }
                     else
@@ -1239,7 +1239,7 @@ namespace SupportLogTool
                         foreach (string newPath in Directory.GetFiles(logMDLocationTmp, "*.*", SearchOption.AllDirectories))
                             File.Copy(newPath, newPath.Replace(logMDLocationTmp, logMDLocation), false);
 
-                        File.AppendAllText(errorlog, Convert.ToString(DateTime.Now.ToString() + " Finished copying dumps to log collection folder"));
+                        File.AppendAllText(errorlog, Convert.ToString(DateTime.Now) + " Finished copying dumps to log collection folder");
 
                     }
 
